@@ -250,14 +250,46 @@ namespace HTTPDownloader
         /// </summary>
         private static void lsWdsc_DownloadProgressChanged(object sender, H2DownloadProgressChangedEventArgs e)
         {
+            DateTime now = DateTime.Now;
+            if ((now - _LastNoticeTime).TotalSeconds < 1) { return; }
+            _LastNoticeTime = now;
+            double dSeconds = Math.Max((now - _StartTime).TotalSeconds, 0.001);
+            PrintMsgHelper.WriteLine(string.Format("进度:{0}% {1}/{2} 速度:{3:F1}KB/s 用时:{4:F0}秒", e.ProgressPercentage, e.BytesReceived,
+                e.TotalBytesToReceive < 0 ? "未知" : e.TotalBytesToReceive.ToString(), e.BytesReceived / 1024.0 / dSeconds, dSeconds));
         }
+        /// <summary>
+        /// Messages from the parent. Web403Forbidden_Sync carries a fresh address in Args[0], and the
+        /// waiting retry loop goes on at once with it.
+        /// </summary>
         private static string ProcessPipeDispatcher(ProcessPipeMessageArgs msgAgrs)
         {
+            if (msgAgrs.CmdName == "Web403Forbidden_Sync" && msgAgrs.Args != null && msgAgrs.Args.Length > 0)
+            {
+                RunSettingsEntity.Url = msgAgrs.Args[0];
+                DownUrlUpdateStatus = 0;
+            }
             return null;
         }
         static private ThreadStart _ProcessSynchThreadStart;
+        /// <summary>
+        /// Ends the downloader once its parent process is gone.
+        /// </summary>
         private static void _ProcessSynchThreadFun()
         {
+            if (RunSettingsEntity.ParentProcessId <= 0) { return; }
+            while (true)
+            {
+                try
+                {
+                    Process.GetProcessById(RunSettingsEntity.ParentProcessId).Dispose();
+                }
+                catch (ArgumentException)
+                {
+                    PrintMsgHelper.WriteLine("父进程已退出");
+                    Environment.Exit(0);
+                }
+                Thread.Sleep(500);
+            }
         }
         /// <summary>
         /// Accepts a server certificate only when the TLS handshake reported no policy errors of
@@ -271,8 +303,12 @@ namespace HTTPDownloader
     #region PrintMsgHelper
     static class PrintMsgHelper
     {
+        /// <summary>
+        /// Standard output is how the parent reads the downloader.
+        /// </summary>
         internal static void WriteLine(String value)
         {
+            Console.WriteLine(value);
         }
     }
     #endregion
@@ -418,70 +454,77 @@ namespace HTTPDownloader
         {
             get
             {
-                return null;
+                return _AppVer;
             }
             set
             {
+                _AppVer = value;
             }
         }
         internal string Accept
         {
             get
             {
-                return null;
+                return _Accept;
             }
             set
             {
+                _Accept = value;
             }
         }
         internal string AcceptLanguage
         {
             get
             {
-                return null;
+                return _AcceptLanguage;
             }
             set
             {
+                _AcceptLanguage = value;
             }
         }
         internal string UserAgent
         {
             get
             {
-                return null;
+                return _UserAgent;
             }
             set
             {
+                _UserAgent = value;
             }
         }
         internal string AcceptEncoding
         {
             get
             {
-                return null;
+                return _AcceptEncoding;
             }
             set
             {
+                _AcceptEncoding = value;
             }
         }
         internal Dictionary<string, string> OtherHeads
         {
             get
             {
-                return null;
+                return _OtherHeads;
             }
             set
             {
+                _OtherHeads = value;
             }
         }
         internal Dictionary<string, string> AcceptTypes
         {
             get
             {
-                return null;
+                return _AcceptTypes;
             }
             set
             {
+                _AcceptTypes = value;
             }
         }
     }

@@ -11,25 +11,29 @@ namespace System.Net
         private object _UserState;
         internal H2ProgressChangedEventArgs(int progressPercentage, object userState)
         {
+            _ProgressPercentage = progressPercentage;
+            _UserState = userState;
         }
         internal int ProgressPercentage
         {
             get
             {
-                return 0;
+                return _ProgressPercentage;
             }
             set
             {
+                _ProgressPercentage = value;
             }
         }
         internal Object UserState
         {
             get
             {
-                return null;
+                return _UserState;
             }
             set
             {
+                _UserState = value;
             }
         }
     }
@@ -57,21 +61,28 @@ namespace System.Net
         {
             get
             {
-                return 0;
+                return _BytesReceived;
             }
             set
             {
+                _BytesReceived = value;
             }
         }
+        /// <summary>
+        /// -1 while the length is unknown.
+        /// </summary>
         internal long TotalBytesToReceive
         {
             get
             {
-                return 0;
+                return _TotalBytesToReceive;
             }
             set
             {
+                _TotalBytesToReceive = value;
             }
         }
     }
+
+    delegate void H2DownloadProgressChangedEventHandler(object sender, H2DownloadProgressChangedEventArgs e);
 }

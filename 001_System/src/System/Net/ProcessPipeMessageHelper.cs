@@ -1,6 +1,10 @@
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
 using System.Pipe;
 using System.Runtime.CompilerServices;
+using System.Text.Json;
+using System.Threading;
 
 namespace System.Net
 {
@@ -14,27 +18,27 @@ namespace System.Net
         private static ProcessPipeMessageSHelper processPipeServer;
 
         /// <summary>
-        /// The getter always returns true and the setter discards its value, so a failure in the
-        /// static constructor does not show here.
+        /// True once the static constructor has started this process's server; false when that
+        /// failed.
         /// </summary>
         internal static bool IsEnabled
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => true;
+            get => isEnabled;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            private set { }
+            private set { isEnabled = value; }
         }
 
         #region Process Pipe Message
         /// <summary>
-        /// The getter always yields null and the setter discards the value assigned to it.
+        /// This process's server, listening on the pipe named from its process id.
         /// </summary>
         private static ProcessPipeMessageSHelper _ProcessPipeServer
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => null;
+            get => processPipeServer;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set { }
+            set { processPipeServer = value; }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -53,21 +57,30 @@ namespace System.Net
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void AddMessageDispatchFunc(int processId, Func<ProcessPipeMessageArgs, string> dispatchFunc)
         {
+            _ProcessPipeServer.AddMessageDispatchFunc(processId, dispatchFunc);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void RemoveMessageDispatchFunc(int processId)
         {
+            _ProcessPipeServer.RemoveMessageDispatchFunc(processId);
         }
 
         /// <summary>
-        /// Always sets backMsg to null and returns true. Neither the process id nor the message is
-        /// consulted.
+        /// Sends the message to the server of the process processId and gives back its answer.
+        /// Returns false when no server answers there.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool SendPipeMessage(int processId, ProcessPipeMessageArgs sendDatas, out string backMsg)
         {
-            backMsg = null;
-            return true;
+            return new ProcessPipeMessageCHelper(GetPipeSid(processId)).SendData(sendDatas.ToStringEx2(), out backMsg);
+        }
+
+        /// <summary>
+        /// The name of the pipe that the process processId listens on.
+        /// </summary>
+        internal static string GetPipeSid(int processId)
+        {
+            return "ProcessPipeMessage_" + processId;
         }
         #endregion
     }
@@ -77,44 +90,100 @@ namespace System.Net
     /// </summary>
     internal class ProcessPipeMessageSHelper
     {
+        /// <summary>
+        /// The longest request that the server reads.
+        /// </summary>
+        private const int MaxRequestBytes = 1024 * 1024;
         private string pipeSid;
         internal string PipeSid
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => null;
+            get => pipeSid;
         }
         private Dictionary<int, Func<ProcessPipeMessageArgs, string>> dicProcessPipeMessageHandlers;
+        private ServerPipeConnection server;
 
         /// <summary>
-        /// pipeSid is optional. The static helper constructs this with none.
+        /// pipeSid is optional. The static helper constructs this with none, and the pipe is named
+        /// from this process's id. The server answers one client at a time on a background thread.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal ProcessPipeMessageSHelper(string pipeSid = null)
         {
+            this.pipeSid = pipeSid ?? ProcessPipeMessageHelper.GetPipeSid(Environment.ProcessId);
+            dicProcessPipeMessageHandlers = new Dictionary<int, Func<ProcessPipeMessageArgs, string>>();
+            server = new ServerPipeConnection(this.pipeSid, 4096, 4096, MaxRequestBytes);
+            new Thread(Listen) { IsBackground = true }.Start();
         }
 
+        private void Listen()
+        {
+            while (true)
+            {
+                try
+                {
+                    server.Connect();
+                }
+                catch (InterProcessIOException ex)
+                {
+                    ServiceStateView(ex.Message);
+                    return;
+                }
+                try
+                {
+                    server.Write(MessageDispatch(server.Read()));
+                }
+                catch (Exception ex)
+                {
+                    ServiceStateView(ex.Message);
+                }
+                try
+                {
+                    server.Disconnect();
+                }
+                catch (InterProcessIOException ex)
+                {
+                    ServiceStateView(ex.Message);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Standard output is the downloader's channel to its parent, so this goes to debug output
+        /// only.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ServiceStateView(string msg)
         {
+            Debug.WriteLine(string.Format("{0}: {1}", pipeSid, msg));
         }
 
         #region Handlers
         /// <summary>
-        /// Returns null for any request.
+        /// Returns what the function registered for the request's ProcessId returns, or null when
+        /// none is.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private string MessageDispatch(string request)
         {
-            return null;
+            ProcessPipeMessageArgs msgArgs = new ProcessPipeMessageArgs(request);
+            Func<ProcessPipeMessageArgs, string> dispatchFunc;
+            lock (dicProcessPipeMessageHandlers)
+            {
+                if (!dicProcessPipeMessageHandlers.TryGetValue(msgArgs.ProcessId, out dispatchFunc)) { return null; }
+            }
+            return dispatchFunc(msgArgs);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void AddMessageDispatchFunc(int processId, Func<ProcessPipeMessageArgs, string> dispatchFunc)
         {
+            lock (dicProcessPipeMessageHandlers) { dicProcessPipeMessageHandlers[processId] = dispatchFunc; }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void RemoveMessageDispatchFunc(int processId)
         {
+            lock (dicProcessPipeMessageHandlers) { dicProcessPipeMessageHandlers.Remove(processId); }
         }
         #endregion
     }
@@ -128,22 +197,35 @@ namespace System.Net
         internal string PipeSid
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => null;
+            get => pipeSid;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal ProcessPipeMessageCHelper(string pipeSid)
         {
+            this.pipeSid = pipeSid;
         }
 
         /// <summary>
-        /// Always sets backMsg to null and returns true.
+        /// Connects, writes msgStr and reads the answer into backMsg. Returns false, with backMsg
+        /// null, when no server answers.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal bool SendData(string msgStr, out string backMsg)
         {
             backMsg = null;
-            return true;
+            ClientPipeConnection client = new ClientPipeConnection(pipeSid);
+            if (!client.TryConnect()) { return false; }
+            try
+            {
+                client.Write(msgStr);
+                backMsg = client.Read();
+                return true;
+            }
+            finally
+            {
+                client.Close();
+            }
         }
     }
 
@@ -157,51 +239,68 @@ namespace System.Net
         private string[] args;
 
         #region Properties
-        /// <summary>
-        /// In all four properties, getters yield 0 or null and setters discard the value.
-        /// </summary>
         internal int ProcessId
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => 0;
+            get => processId;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set { }
+            set { processId = value; }
         }
         internal int ThreadId
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => 0;
+            get => threadId;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set { }
+            set { threadId = value; }
         }
         internal string CmdName
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => null;
+            get => cmdName;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set { }
+            set { cmdName = value; }
         }
         internal string[] Args
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => null;
+            get => args;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set { }
+            set { args = value; }
         }
         #endregion
 
         /// <summary>
-        /// Both parameters are optional, so the parameterless form is valid.
+        /// Both parameters are optional, so the parameterless form is valid. argsStr is read from the
+        /// form that ToStringEx2 writes; isAutoFill sets the calling process and thread ids.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal ProcessPipeMessageArgs(string argsStr = null, bool isAutoFill = false)
         {
+            if (argsStr != null)
+            {
+                using (JsonDocument doc = JsonDocument.Parse(argsStr))
+                {
+                    JsonElement root = doc.RootElement;
+                    processId = root[0].GetInt32();
+                    threadId = root[1].GetInt32();
+                    cmdName = root[2].GetString();
+                    args = root[3].ValueKind == JsonValueKind.Null ? null : root[3].EnumerateArray().Select(e => e.GetString()).ToArray();
+                }
+            }
+            if (isAutoFill)
+            {
+                processId = Environment.ProcessId;
+                threadId = Environment.CurrentManagedThreadId;
+            }
         }
 
+        /// <summary>
+        /// Writes the four fields as one JSON array.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal string ToStringEx2()
         {
-            return null;
+            return JsonSerializer.Serialize(new object[] { processId, threadId, cmdName, args });
         }
     }
 }

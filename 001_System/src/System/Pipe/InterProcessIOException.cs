@@ -7,10 +7,14 @@ namespace System.Pipe
     {
         public bool IsServerAvailable;
         public uint ErrorCode;
+
+        public InterProcessIOException(string message, Exception innerException) : base(message, innerException) { }
     }
     /// <summary>
-    /// Adds no members. It lets callers catch named-pipe errors separately.
+    /// Adds only its constructor. It lets callers catch named-pipe errors separately.
     /// </summary>
     public class NamedPipeIOException : InterProcessIOException
-    { }
+    {
+        public NamedPipeIOException(string message, Exception innerException) : base(message, innerException) { }
+    }
 }

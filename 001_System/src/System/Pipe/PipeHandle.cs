@@ -13,14 +13,18 @@ namespace System.Pipe
         /// </summary>
         /// <param name="hnd">管道句柄</param>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public PipeHandle(int hnd) { }
+        public PipeHandle(int hnd) : this(hnd, InterProcessConnectionState.NotSet) { }
 
         /// <summary>
         /// 管道句柄
         /// </summary>
         /// <param name="hnd">管道句柄</param>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public PipeHandle(int hnd, InterProcessConnectionState state) {}
+        public PipeHandle(int hnd, InterProcessConnectionState state)
+        {
+            Handle = (IntPtr)hnd;
+            State = state;
+        }
 
         /// <summary>
         /// Leaves Handle as IntPtr.Zero and State at the enum's default value.

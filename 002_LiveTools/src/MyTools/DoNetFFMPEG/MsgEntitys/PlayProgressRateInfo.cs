@@ -1,3 +1,6 @@
+using System.Globalization;
+using System.Text.RegularExpressions;
+
 namespace MyTools.DoNetFFMPEG.MsgEntitys
 {
     /// <summary>
@@ -45,13 +48,32 @@ namespace MyTools.DoNetFFMPEG.MsgEntitys
         #endregion
 
         /// <summary>
+        /// ffplay的状态行，如 "  12.34 A-V:  0.005 fd=   2 aq=   23KB vq=  345KB sq=    0B f=0/0"，只有一路流时为 M-A: 或 M-V:
+        /// </summary>
+        private static readonly Regex ProgressRateRegex = new Regex(
+            @"^\s*(?<ts>[-+]?\d+(?:\.\d+)?)\s+(?:A-V|M-A|M-V):\s*(?<av>[-+]?\d+(?:\.\d+)?)\s+fd=\s*(?<fd>-?\d+)\s+aq=\s*(?<aq>\S+)\s+vq=\s*(?<vq>\S+)\s+sq=\s*(?<sq>\S+)");
+
+        /// <summary>
         /// 根据ffmpeg的播放进度日志创建实体
         /// </summary>
         /// <param name="progressRateMsg"></param>
-        /// <returns></returns>
+        /// <returns>不是状态行时为null</returns>
         public static PlayProgressRateInfo CreatePlayProgressRate(string progressRateMsg)
         {
-            return null;
+            Match match = ProgressRateRegex.Match(progressRateMsg ?? string.Empty);
+            if (!match.Success)
+            {
+                return null;
+            }
+            return new PlayProgressRateInfo()
+            {
+                Timestamp = double.Parse(match.Groups["ts"].Value, CultureInfo.InvariantCulture),
+                AudioVolume = double.Parse(match.Groups["av"].Value, CultureInfo.InvariantCulture),
+                FrameCount = int.Parse(match.Groups["fd"].Value, CultureInfo.InvariantCulture),
+                AudioQuality = match.Groups["aq"].Value,
+                VideoQuality = match.Groups["vq"].Value,
+                StreamQuality = match.Groups["sq"].Value
+            };
         }
     }
 }
