@@ -29,10 +29,10 @@ namespace System.Pipe
             Handle.State = InterProcessConnectionState.Closed;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         /// <summary>
         /// Waits for a client.
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void Connect()
         {
             try
