@@ -130,6 +130,7 @@ namespace HTTPDownloader
                     thrd.Start();
                 }
 
+                bool isDownloaded = false;
                 if (!string.IsNullOrEmpty(RunSettingsEntity.Url))
                 {
                     if (!string.IsNullOrEmpty(RunSettingsEntity.SavePath))
@@ -140,8 +141,8 @@ namespace HTTPDownloader
                         lsWdsc.IsRealTimeStream = RunSettingsEntity.IsRealTimeStream;
                         lsWdsc.DownloadProgressChanged += new H2DownloadProgressChangedEventHandler(lsWdsc_DownloadProgressChanged);
                         long lLastLen = 0;
-                        // When FaultTolerance is 0 or less the loop body never runs, yet "下载完成" is
-                        // still printed below.
+                        // When FaultTolerance is 0 or less the loop body never runs, and the
+                        // download counts as failed below.
                         for (int iFaultTolerance = 0; iFaultTolerance < RunSettingsEntity.FaultTolerance; iFaultTolerance++)
                         {
                             try
@@ -157,6 +158,7 @@ namespace HTTPDownloader
                                 // Passes true for every attempt but the first. A later attempt is
                                 // asked to continue from the partial file, not to start over.
                                 lsWdsc.DownloadFile(RunSettingsEntity.Url, RunSettingsEntity.SavePath, iFaultTolerance > 0);
+                                isDownloaded = true;
                                 break;
                             }
                             catch (Exception exw)
@@ -231,9 +233,10 @@ namespace HTTPDownloader
                 {
                     PrintMsgHelper.WriteLine("错误:下载地址为空");
                 }
-                // Printed on every path, including an empty URL or save path and the case where
-                // every attempt failed.
-                PrintMsgHelper.WriteLine("下载完成");
+                // Printed only when an attempt finished. An empty URL or save path, or every attempt
+                // failing, ends with exit code 1 instead.
+                if (isDownloaded) { PrintMsgHelper.WriteLine("下载完成"); }
+                else { Environment.ExitCode = 1; }
             }
             catch (Exception ex)
             {
