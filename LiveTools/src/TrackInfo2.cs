@@ -88,30 +88,29 @@ internal sealed class TrackInfo2
 			TrackInfo2 info = new TrackInfo2();
 			// Reading starts seven characters past where the second marker begins.
 			string text = value.Substring(value.IndexOf(StringResources.Decode(445141564)) + 7);
-			char[] separators = new char[1] { ',' };
-			string[] array = text.Split(separators);
-			for (int i = 0; i < array.Length; i++)
+			string[] parts = text.Split(',');
+			for (int i = 0; i < parts.Length; i++)
 			{
-				string text2 = array[i].Trim();
+				string part = parts[i].Trim();
 				if (i == 0)
 				{
-					info.SetTitle(text2);
+					info.SetTitle(part);
 				}
 				else if (i == 1)
 				{
-					info.SetArtist(text2);
+					info.SetArtist(part);
 				}
 				else if (i == 2)
 				{
-					info.SetAlbum(text2);
+					info.SetAlbum(part);
 				}
 				else if (i == 3)
 				{
-					info.SetGenre(text2);
+					info.SetGenre(part);
 				}
 				else if (i == 4)
 				{
-					info.SetUrl(text2);
+					info.SetUrl(part);
 				}
 			}
 			return info;
